@@ -6,11 +6,6 @@ using System.Web;
 using Microsoft.Data.SqlClient;
 using HealthLevel.Utilities;
 using HealthLevel.DataTransferObjects;
-using HealthLevel.DataTransferObjects.DTO_FM;
-using HealthLevel.DataTransferObjects.DTO_FM.FM_Dim;
-using HealthLevel.DataTransferObjects.DTO_FM.FM_Fact;
-using HealthLevel.DataTransferObjects.DTO_NTP;
-using HealthLevel.DataTransferObjects.DTO_Permissions;
 
 namespace Foundations.CommonPlatform.DataLayer
 {
@@ -339,8 +334,8 @@ namespace Foundations.CommonPlatform.DataLayer
 				}
 			}
 			
-			// A match in the in-memory list is returned as is, the same shared instance, and its
-			// BinDetail is not loaded from the database.
+			// A match in the in-memory list is returned as is, and its BinDetail is not loaded
+			// from the database.
 			if(finalBin != null)
                 return finalBin;
 

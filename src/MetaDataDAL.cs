@@ -4,6 +4,7 @@ using System.Data.Common;
 using Microsoft.Data.SqlClient;
 
 using HealthLevel.DataTransferObjects;
+using HealthLevel.Utilities;
 using System.Transactions;
 
 namespace Foundations.CommonPlatform.DataLayer
@@ -457,6 +458,60 @@ namespace Foundations.CommonPlatform.DataLayer
             // null for a list.
             MetadataClosureMap.TryGetValue(mkey, out closureMetadataList);
             return closureMetadataList;
+        }
+
+        /// <summary>The closure lists registered by AddToClosureMap, by metadata key.</summary>
+        public static Dictionary<int, List<DTO_MetaData>> MetadataClosureMap = new Dictionary<int, List<DTO_MetaData>>();
+
+        /// <summary>
+        /// The built-in bins, looked up before the stored ones and added to a field's bins by data
+        /// type: a date by year, month or day, the day (40905) being a date field's default. Each
+        /// read gives new instances, so a caller that changes one leaves the others as they are.
+        /// </summary>
+        private static List<DTO_MetaDataBin> _internaldefaultmatchbinlist => new List<DTO_MetaDataBin>
+        {
+            dateBin(40903, "Year"), dateBin(40904, "Month"), dateBin(40905, "Day")
+        };
+
+        private static DTO_MetaDataBin dateBin(int id, string datePart)
+        {
+            return new DTO_MetaDataBin
+            {
+                Id = id, Name = datePart, Description = "By " + datePart.ToLower(), DataType = Helper.HLDataType.HLDate,
+                BinType = Helper.BinType.Dynamic, SqlDataType = Helper.SqlDataType.INT, SortOrder = Helper.SortOrder.ASC,
+                SqlColumnName = "ColumnName_" + datePart, SqlColumnText = "ColumnName_" + datePart, SqlGroupNumber = "",
+                FieldNameSuffix = "_" + datePart, CanDrillThru = "Y", BinDetail = new List<DTO_MetaDataBinDetail>()
+            };
+        }
+
+        /// <summary>The available, undeleted palette field of the key, or null.</summary>
+        public static DTO_MetaData GetMetaData(int metadataId)
+        {
+            return BaseDAL.Query<DTO_MetaData>(metaDataSql + "AND m.FieldKey = @FieldKey",
+                new Dictionary<string, object> { { "FieldKey", metadataId } }).FirstOrDefault();
+        }
+
+        public static DTO_MetaDataPaletteConfiguration load_MetaDataPaletteConfiguration(int fieldKey, string categoryName, string fieldName,
+            string fieldDesc, string dataType, bool available, string filterable, string functionNameText, int categoryDisplayOrder,
+            int fieldDisplayOrder, string showInUserSettings, string showUserSettingsFilter, string addNewVUDefault, short scaleId,
+            int rankOrganizer, string functionName, string displayInPalette, string measurable)
+        {
+            return new DTO_MetaDataPaletteConfiguration
+            {
+                FieldKey = fieldKey, CategoryName = categoryName, FieldName = fieldName, FieldDesc = fieldDesc, DataType = dataType,
+                Available = available, Filterable = filterable, FunctionNameText = functionNameText,
+                CategoryDisplayOrder = categoryDisplayOrder, FieldDisplayOrder = fieldDisplayOrder,
+                ShowInUserSettings = showInUserSettings, ShowUserSettingsFilter = showUserSettingsFilter,
+                AddNewVUDefault = addNewVUDefault, ScaleId = scaleId, RankOrganizer = rankOrganizer, FunctionName = functionName,
+                DisplayInPalette = displayInPalette, Measurable = measurable
+            };
+        }
+
+        /// <summary>Inserts the palette row unless one with its FieldKey is there.</summary>
+        public static void create_metadataEntry(DTO_MetaDataPaletteConfiguration config)
+        {
+            SchemaInitHelper.check_insert_row_exist("MetaDataPaletteConfiguration", "FieldKey", config.FieldKey.ToString(), sqlCreateMetaDataEntry,
+                config.GetType().GetProperties().ToDictionary(property => property.Name, property => property.GetValue(config)));
         }
     }
 }
