@@ -29,6 +29,12 @@ namespace Foundations.CommonPlatform.DataLayer
             return connection;
         }
 
+        /// <summary>The parameters as Dapper takes them: null for DBNull.Value, a SQL NULL either way.</summary>
+        private static Dictionary<string, object> values(Dictionary<string, object> parameters)
+        {
+            return parameters?.ToDictionary(parameter => parameter.Key, parameter => parameter.Value is DBNull ? null : parameter.Value);
+        }
+
         public static int Execute(string sql)
         {
             return Execute(sql, null);
@@ -39,7 +45,7 @@ namespace Foundations.CommonPlatform.DataLayer
         {
             using (DbConnection connection = Open())
             {
-                return connection.Execute(sql, parameters);
+                return connection.Execute(sql, values(parameters));
             }
         }
 
@@ -48,7 +54,7 @@ namespace Foundations.CommonPlatform.DataLayer
         {
             using (DbConnection connection = Open())
             {
-                return connection.ExecuteScalar<int>(sql, parameters);
+                return connection.ExecuteScalar<int>(sql, values(parameters));
             }
         }
 
@@ -60,7 +66,7 @@ namespace Foundations.CommonPlatform.DataLayer
         {
             using (DbConnection connection = Open())
             {
-                return connection.Query<T>(sql, parameters).ToList();
+                return connection.Query<T>(sql, values(parameters)).ToList();
             }
         }
 
