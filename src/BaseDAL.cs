@@ -70,14 +70,24 @@ namespace Foundations.CommonPlatform.DataLayer
             }
         }
 
-        /// <summary>Returns the rows as the one table of a DataSet.</summary>
+        /// <summary>Returns the rows as the one table of a DataSet, its columns taking values of any type.</summary>
         public static DataSet Query(string sql)
         {
             DataSet dataSet = new DataSet();
             using (DbConnection connection = Open())
             using (IDataReader reader = connection.ExecuteReader(sql))
             {
-                dataSet.Tables.Add().Load(reader);
+                DataTable table = dataSet.Tables.Add();
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    table.Columns.Add(reader.GetName(i), typeof(object));
+                }
+                object[] values = new object[reader.FieldCount];
+                while (reader.Read())
+                {
+                    reader.GetValues(values);
+                    table.Rows.Add(values);
+                }
             }
             return dataSet;
         }

@@ -59,6 +59,7 @@ CREATE TABLE [dbo].[MetaDataTable](
 ) ON [PRIMARY]
 CREATE TABLE [dbo].[MetaDataTableRelation](
 	[fk_TableName] [int] NOT NULL,
+	[TableName] [nvarchar](128) NULL,
 	[FK_Name] [nvarchar](128) NULL,
 	[fk_RelatedTableName] [int] NOT NULL
 ) ON [PRIMARY]
