@@ -4,8 +4,6 @@
 // SQLite ignores TransactionScope.
 using System;
 using System.Data;
-using System.Globalization;
-using System.Linq;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
