@@ -40,7 +40,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>T-SQL's LIKE without case: % any text, _ one character, [...] and [^...] one of a set or not.</summary>
-        public static bool Like(string pattern, string value)
+        private static bool Like(string pattern, string value)
         {
             string regex = Regex.Replace(pattern, @"\[\^?[^\]]*\]|%|_|[^\[%_]+", m =>
                 m.Value == "%" ? ".*" : m.Value == "_" ? "." : m.Value[0] == '[' ? m.Value : Regex.Escape(m.Value));
