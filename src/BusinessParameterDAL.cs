@@ -482,7 +482,7 @@ FROM
            ValidUntil, 
            Id
     FROM BusinessParameters
-    WHERE ValidUntil IS NOT NULL
+    WHERE ValidUntil IS NOT NULL AND Available = 'Y'
 ) t;";
 
             List<DTO_BusinessParameterEmailInfos> emailDetails = BaseDAL.Query<DTO_BusinessParameterEmailInfos>(sql, (Dictionary<string, object>)null);
@@ -579,7 +579,7 @@ FROM
 				case Helper.HLDataType.Duration:
 					// Parse NEW format: Xd:Xh:Xm or Xs
 					Match durationMatch = Regex.Match(
-						bpValue.ToString(),
+						ConvertToString(bpValue),
 						@"^(?:(?<days>[0-9]{1,3})[dD](?::(?<hours>[01]?\d|2[0-3])[hH](?::(?<minutes>[0-5]?\d)[mM](?::(?<seconds>[0-5]?\d)[sS])?)?)?|(?<hours>[01]?\d|2[0-3])[hH](?::(?<minutes>[0-5]?\d)[mM](?::(?<seconds>[0-5]?\d)[sS])?)?|(?<minutes>[0-5]?\d)[mM](?::(?<seconds>[0-5]?\d)[sS])?|(?<seconds>[0-5]?\d)[sS])$",
 						RegexOptions.IgnoreCase
 					);

@@ -93,6 +93,8 @@ namespace HealthLevel.DataTransferObjects
     {
         public int Id { get; set; }
         public string Name { get; set; }
+        /// <summary>The field's name, which a Top 10 or Bottom 10 bin's name ends with.</summary>
+        public string FieldName { get; set; }
         public string Description { get; set; }
         public bool Default { get; set; }
         public bool DefaultBin { get => Default; set => Default = value; }

@@ -223,6 +223,8 @@ namespace Foundations.CommonPlatform.DataLayer
 				else
 				{
 					DTO_MetaDataBin top10bin = new DTO_MetaDataBin();
+					specialBinid = bin.Id;
+					rankByFieldName = metaDataBin.FieldName;
                     if(bin.Id < 0)
 					{
 						top10bin = null;

@@ -195,6 +195,7 @@ public class BusinessParameterDALTests
     [InlineData("Duration", "45m", "2700")]
     [InlineData("Duration", "59S", "59")]
     [InlineData("Duration", "10:25:00", "10:25:00")]
+    [InlineData("Duration", null, null)]
     [InlineData("HLText", "2d", "2d")]
     public void ConvertBPValueGivesADurationInSeconds(string dataType, string value, string expected)
     {
