@@ -123,40 +123,40 @@ namespace Foundations.CommonPlatform.DataLayer
 
 			// Each row is given a new instance below, so every entry in the list is a separate
 			// object.
-			DTO_MetadataDrillThruColumn metaDataDrilThruColumn = new DTO_MetadataDrillThruColumn();
-			var drollThruColumnsTable = Helper.GetDataSetRows(BaseDAL.Query(gridSql));
-			foreach (DataRow drillthruColumnRow in drollThruColumnsTable)
+			DTO_MetadataDrillThruColumn metaDataDrillThruColumn = new DTO_MetadataDrillThruColumn();
+			var drillThruColumnRows = Helper.GetDataSetRows(BaseDAL.Query(gridSql));
+			foreach (DataRow drillthruColumnRow in drillThruColumnRows)
 			{
-				metaDataDrilThruColumn = new DTO_MetadataDrillThruColumn();
-				metaDataDrilThruColumn.EmptyColor = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "EmptyColor")).Trim();
-				metaDataDrilThruColumn.JavascriptTarget = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "JavascriptTarget")).Trim();
-				metaDataDrilThruColumn.DisplayFormat = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayFormat")).Trim();
-				metaDataDrilThruColumn.javascriptTargetParams = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "javascriptTargetParams")).Trim();
+				metaDataDrillThruColumn = new DTO_MetadataDrillThruColumn();
+				metaDataDrillThruColumn.EmptyColor = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "EmptyColor")).Trim();
+				metaDataDrillThruColumn.JavascriptTarget = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "JavascriptTarget")).Trim();
+				metaDataDrillThruColumn.DisplayFormat = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayFormat")).Trim();
+				metaDataDrillThruColumn.javascriptTargetParams = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "javascriptTargetParams")).Trim();
 				// These flag columns are read as text through ISNULL(..., '') in the SQL, so an
 				// unset flag arrives as an empty string before it is converted.
-				metaDataDrilThruColumn.hideInDrillThru = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "hideInDrillThru"));
-				metaDataDrilThruColumn.EncryptforMDSCId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "EncryptforMDSCId"));
-				metaDataDrilThruColumn.fk_ocvid = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "OCVId"));
+				metaDataDrillThruColumn.hideInDrillThru = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "hideInDrillThru"));
+				metaDataDrillThruColumn.EncryptforMDSCId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "EncryptforMDSCId"));
+				metaDataDrillThruColumn.fk_ocvid = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "OCVId"));
                 // The SQL always falls back to 'HLText', so the parse gets a value even when
                 // neither source sets a DataType. The parse ignores case.
-                metaDataDrilThruColumn.DataType = Helper.EnumParse<Helper.HLDataType>(Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "DataType")), true).ToString();
-				metaDataDrilThruColumn.DisplayOrder = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayOrder"));
-				metaDataDrilThruColumn.SqlTableName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjointablename")).Trim();
+                metaDataDrillThruColumn.DataType = Helper.EnumParse<Helper.HLDataType>(Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "DataType")), true).ToString();
+				metaDataDrillThruColumn.DisplayOrder = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayOrder"));
+				metaDataDrillThruColumn.SqlTableName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjointablename")).Trim();
                 // Aliases are upper-cased so they compare the same way as the upper-cased fact
                 // alias further down.
-                metaDataDrilThruColumn.SqlAliasName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoinalias")).Trim().ToUpper();
-				metaDataDrilThruColumn.SqlColumnName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoincolumnname")).Trim();
-				metaDataDrilThruColumn.FieldName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "displaycolumnname")).Trim();
-				metaDataDrilThruColumn.MetaDataId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "MetaDataId"));
-				metaDataDrilThruColumn.SqlTableName1_PK = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoinpk")).Trim();
-				metaDataDrilThruColumn.SqlFactTableName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "jointable")).Trim();
+                metaDataDrillThruColumn.SqlAliasName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoinalias")).Trim().ToUpper();
+				metaDataDrillThruColumn.SqlColumnName1 = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoincolumnname")).Trim();
+				metaDataDrillThruColumn.FieldName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "displaycolumnname")).Trim();
+				metaDataDrillThruColumn.MetaDataId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "MetaDataId"));
+				metaDataDrillThruColumn.SqlTableName1_PK = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "leftjoinpk")).Trim();
+				metaDataDrillThruColumn.SqlFactTableName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "jointable")).Trim();
                 // Upper-cased to match SqlAliasName1.
-                metaDataDrilThruColumn.SqlFactTableAliasName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "jointablealias")).Trim().ToUpper();
-				metaDataDrilThruColumn.SqlFactTableJoinKey = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "join_fk")).Trim();
-				metaDataDrilThruColumn.IsFactColNonNullable = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "IsFactColNonNullable"));
-				metaDataDrilThruColumn.MDSColumnId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "MDSColumnId"));
-				metaDataDrilThruColumn.DisplayTruncateColumn = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayTruncateColumn"));
-				drillThruColumns.Add(metaDataDrilThruColumn);
+                metaDataDrillThruColumn.SqlFactTableAliasName = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "jointablealias")).Trim().ToUpper();
+				metaDataDrillThruColumn.SqlFactTableJoinKey = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "join_fk")).Trim();
+				metaDataDrillThruColumn.IsFactColNonNullable = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "IsFactColNonNullable"));
+				metaDataDrillThruColumn.MDSColumnId = Helper.ConvertToInt32(Helper.GetDataRowFieldValue(drillthruColumnRow, "MDSColumnId"));
+				metaDataDrillThruColumn.DisplayTruncateColumn = Helper.ConvertToBool(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayTruncateColumn"));
+				drillThruColumns.Add(metaDataDrillThruColumn);
 			}
 			return drillThruColumns;
 		}
@@ -194,11 +194,11 @@ namespace Foundations.CommonPlatform.DataLayer
                 {"metadataId", metadataId}
             };
 
-			List<DTO_MetaDataBin> folderList = new List<DTO_MetaDataBin>();
+			List<DTO_MetaDataBin> storedBinList = new List<DTO_MetaDataBin>();
 			List<DTO_MetaDataBin> finalBinList = new List<DTO_MetaDataBin>();
 
-			folderList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBins, sqlParams);
-			foreach (DTO_MetaDataBin metaDataBin in folderList)
+			storedBinList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBins, sqlParams);
+			foreach (DTO_MetaDataBin metaDataBin in storedBinList)
 			{
 				DTO_MetaDataBin bin = new DTO_MetaDataBin();
 				bin.Id = metaDataBin.Id;
@@ -222,71 +222,71 @@ namespace Foundations.CommonPlatform.DataLayer
 				}
 				else
 				{
-					DTO_MetaDataBin top10bin = new DTO_MetaDataBin();
+					DTO_MetaDataBin rankedBin = new DTO_MetaDataBin();
 					specialBinid = bin.Id;
 					rankByFieldName = metaDataBin.FieldName;
                     if(bin.Id < 0)
 					{
-						top10bin = null;
+						rankedBin = null;
 					}
 
                     // A Top 10 entry is added only when specialBinid is -1. Its name is built from
                     // rankByFieldName.
                     if (specialBinid == -1)
 					{
-						top10bin = new DTO_MetaDataBin();
-						top10bin.Id = -1;
-						top10bin.Name = "Top 10 " + rankByFieldName;
-						top10bin.Description = metaDataBin.Description;
-						top10bin.Default = false;
+						rankedBin = new DTO_MetaDataBin();
+						rankedBin.Id = -1;
+						rankedBin.Name = "Top 10 " + rankByFieldName;
+						rankedBin.Description = metaDataBin.Description;
+						rankedBin.Default = false;
 						// If reading BinType from the row throws, the error is logged and the bin
 						// falls back to Dynamic, so the entry is still added.
 						try
 						{
-							top10bin.BinType = metaDataBin.BinType;
+							rankedBin.BinType = metaDataBin.BinType;
 						}
 						catch (System.Exception ex)
 						{
                             HealthLevel.Utilities.ErrorHandler.AppHandleError(ex, @"jsmith: we need an API to update schema on fly, alter table, table name, add or delete, columnname, column type, length, defaultvalue"); 
-							top10bin.BinType = Helper.BinType.Dynamic;
+							rankedBin.BinType = Helper.BinType.Dynamic;
 						}
 
-						top10bin.SqlDataType = metaDataBin.SqlDataType;
+						rankedBin.SqlDataType = metaDataBin.SqlDataType;
 						// Ranked entries get an empty suffix, so no column-name suffix is added
 						// for them.
-						top10bin.FieldNameSuffix = "";
-						top10bin.SortOrder = metaDataBin.SortOrder;
-						top10bin.CanDrillThru = metaDataBin.CanDrillThru; 
-						if (top10bin.CanDrillThru == "") top10bin.CanDrillThru = "Y";
+						rankedBin.FieldNameSuffix = "";
+						rankedBin.SortOrder = metaDataBin.SortOrder;
+						rankedBin.CanDrillThru = metaDataBin.CanDrillThru; 
+						if (rankedBin.CanDrillThru == "") rankedBin.CanDrillThru = "Y";
 						
-						finalBinList.Add(top10bin);
+						finalBinList.Add(rankedBin);
 					}
 
                     // Same as the Top 10 block, but for specialBinid -2, with Id -2 and a "Bottom
                     // 10" name.
                     if (specialBinid == -2)
 					{
-						top10bin = new DTO_MetaDataBin();
-						top10bin.Id = -2;
-						top10bin.Name = "Bottom 10 " + rankByFieldName;
-						top10bin.Description = metaDataBin.Description;
-						top10bin.Default = false;
+						rankedBin = new DTO_MetaDataBin();
+						rankedBin.Id = -2;
+						rankedBin.Name = "Bottom 10 " + rankByFieldName;
+						rankedBin.Description = metaDataBin.Description;
+						rankedBin.Default = false;
 						try
 						{
-							top10bin.BinType = metaDataBin.BinType;
+							rankedBin.BinType = metaDataBin.BinType;
 						}
 						catch (System.Exception ex)
 						{
                             HealthLevel.Utilities.ErrorHandler.AppHandleError(ex, @"jsmith: we need an API to update schema on fly, alter table, table name, add or delete, columnname, column type, length, defaultvalue"); 
-							top10bin.BinType = Helper.BinType.Dynamic;
+							rankedBin.BinType = Helper.BinType.Dynamic;
 						}
-						top10bin.SqlDataType = metaDataBin.SqlDataType;
-						top10bin.FieldNameSuffix = "";
-						top10bin.SortOrder = metaDataBin.SortOrder;
-						top10bin.CanDrillThru = metaDataBin.CanDrillThru; 
-						if (top10bin.CanDrillThru == "") top10bin.CanDrillThru = "Y";
+						rankedBin.SqlDataType = metaDataBin.SqlDataType;
+						rankedBin.FieldNameSuffix = "";
+						rankedBin.SortOrder = metaDataBin.SortOrder;
+						rankedBin.CanDrillThru = metaDataBin.CanDrillThru; 
+						if (rankedBin.CanDrillThru == "") rankedBin.CanDrillThru = "Y";
 						
-						finalBinList.Add(top10bin);
+						finalBinList.Add(rankedBin);
 					}
 				}
 			}
@@ -304,10 +304,10 @@ namespace Foundations.CommonPlatform.DataLayer
                 // that bin is in the list. If it is absent, the list has no default.
                 if (metaData.DataType == Helper.HLDataType.HLDate && finalBinList.Where(e => e.Default).Count() == 0)
                 {
-                    var b = finalBinList.Where(e => e.Id == 40905).FirstOrDefault();
-                    if (b != null)
+                    var dayBin = finalBinList.Where(e => e.Id == 40905).FirstOrDefault();
+                    if (dayBin != null)
                     {
-                        b.Default = true;
+                        dayBin.Default = true;
                     }
                 }
             }
@@ -366,11 +366,11 @@ namespace Foundations.CommonPlatform.DataLayer
                 {"metadataBinId", metadataBinId}
             };
                         
-			List<DTO_MetaDataBin> folderList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBin, sqlParams);
+			List<DTO_MetaDataBin> storedBinList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBin, sqlParams);
 			// If no row matches, an empty DTO is returned, not null, so callers must check Id. If
 			// more than one row comes back, the last one wins.
 			finalBin = new DTO_MetaDataBin();
-			foreach (DTO_MetaDataBin dtobin in folderList)
+			foreach (DTO_MetaDataBin dtobin in storedBinList)
 			{
 				finalBin = new DTO_MetaDataBin();
 				finalBin.Id = Helper.ConvertToInt32(dtobin.Id);
@@ -403,21 +403,21 @@ namespace Foundations.CommonPlatform.DataLayer
 
 		public static List<DTO_MetaDataBinDetail> GetMetaDataBinDetail(int metadataBinId)
 		{
-			List<DTO_MetaDataBinDetail> finalBin = new List<DTO_MetaDataBinDetail>();
+			List<DTO_MetaDataBinDetail> finalBinDetailList = new List<DTO_MetaDataBinDetail>();
 			// Returns the detail rows of one bin ordered by GroupNumber, so groups come out in
 			// their numbered order. A bin with no details gives an empty list, not null.
 			string sqlBinDetail = @"SELECT Id, MetaDataBinId, GroupNumber, DisplayText, SqlFilter as SqlFiltertoEmpty, CanDrillThru as CanDrillThru
                             FROM MetaDataBinDetail mdbd
                             WHERE mdbd.MetaDataBinId =  " + metadataBinId.ToString() + " ORDER BY mdbd.GroupNumber ";
-			List<DTO_MetaDataBinDetail> folderList = BaseDAL.Query<DTO_MetaDataBinDetail>(sqlBinDetail, null);
-			foreach (DTO_MetaDataBinDetail binDetail in folderList)
+			List<DTO_MetaDataBinDetail> storedBinDetailList = BaseDAL.Query<DTO_MetaDataBinDetail>(sqlBinDetail, null);
+			foreach (DTO_MetaDataBinDetail binDetail in storedBinDetailList)
 			{
 				// An empty CanDrillThru defaults to "Y". A null value is left as it is.
 				if (binDetail.CanDrillThru == "") binDetail.CanDrillThru = "Y";
-				finalBin.Add(binDetail);
+				finalBinDetailList.Add(binDetail);
 			}
 
-			return finalBin;
+			return finalBinDetailList;
 		}
     }
 }

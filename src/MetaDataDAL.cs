@@ -103,7 +103,7 @@ namespace Foundations.CommonPlatform.DataLayer
         /// aliases (DataType, ScaleId, TableName, PrimaryKeyName). It therefore feeds a type whose
         /// property names differ, and it can return repeated rows.
         /// </summary>
-        const string metaDataSqlWithColNames1 = @"SELECT 
+        const string metaDataSqlWithPlainColNames = @"SELECT 
                                         MT.TableType as TableType,
                                         M.FieldKey,
                                         LTRIM(RTRIM(M.CategoryName)) as CategoryName, 
