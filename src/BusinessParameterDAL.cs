@@ -108,8 +108,7 @@ namespace Foundations.CommonPlatform.DataLayer
             SchemaInitHelper.check_create_table("dim_department", sql);
 
             // Save metadata 2.0  (BP)
-            DTO_MetaDataPaletteConfiguration config = new DTO_MetaDataPaletteConfiguration();
-            config = MetaDataDAL.load_MetaDataPaletteConfiguration(1, "Business Parameters", "Business Parameter", "Reference values, budgets, target an such", "HLBusinessParameter", true, "N", "BPCOmputed", 900, 1, "N", "N", "N", 0,
+            DTO_MetaDataPaletteConfiguration config = MetaDataDAL.load_MetaDataPaletteConfiguration(1, "Business Parameters", "Business Parameter", "Reference values, budgets, target an such", "HLBusinessParameter", true, "N", "BPCOmputed", 900, 1, "N", "N", "N", 0,
                 0, null, "Y", "Y");
             MetaDataDAL.create_metadataEntry(config);
 
@@ -119,7 +118,6 @@ namespace Foundations.CommonPlatform.DataLayer
             MetaDataDAL.create_metadataEntry(config);
 
 
-            sql = string.Empty;
             // The guard names only FieldKey 1, but the statement inserts FieldKey 1 and 2
             // together.
             sql = @"INSERT INTO [dbo].[MetaDataField](
@@ -192,7 +190,7 @@ namespace Foundations.CommonPlatform.DataLayer
                       WHERE DataType = {(int)Helper.HLDataType.Duration}
                       AND BPValue LIKE '[0-9][0-9]:[0-9][0-9]:[0-9][0-9]'
                       AND BPValue NOT LIKE '%[dDhHmMsS]%'";
-                        var remainingCount = BaseDAL.Query<int>(ValidationSql, (Dictionary<string, object>)null).FirstOrDefault();
+                        var remainingCount = BaseDAL.Query<int>(ValidationSql, null).FirstOrDefault();
                         if (remainingCount > 0)
                         {
                             TracerHelper.Info($"WARNING: {remainingCount} duration values still in OLD format (may have invalid data).", "Platform", "UpdateOldBPDurationValues");
@@ -218,7 +216,6 @@ namespace Foundations.CommonPlatform.DataLayer
         }
         public int CreateNewBusinessParameter(DTO_BusinessParameter BParam, int userId)
         {
-            int newId = -1;
             // Id is bigint, but the new identity is returned cast to INT. An identity beyond the
             // int range makes this statement fail.
             string sql = @"INSERT INTO BusinessParameters (Guid, SourceId, Scope, Name, Description, CreatedBy, CreatedOn, LastUpdatedOn, Available, ForDepartmentId, ForUserId, DataType, DataTypeLength, BPValue, ValidUntil,IsSecured, ScopeName) 
@@ -247,9 +244,7 @@ namespace Foundations.CommonPlatform.DataLayer
             p.Add("IsSecured", BParam.IsSecured);
             p.Add("ScopeName", BParam.ScopeName);
 
-            Dictionary<string, object> parameters = p;
-
-            newId = BaseDAL.ExecuteAndReturnIdentity(sql, parameters);
+            int newId = BaseDAL.ExecuteAndReturnIdentity(sql, p);
             // The instance keeps the identity of the last parameter it inserted.
             Id = newId;
             return newId;
@@ -380,8 +375,7 @@ namespace Foundations.CommonPlatform.DataLayer
 						AND Id = @Id";
 
             Dictionary<string, object> parameters = new Dictionary<string, object> { { "Id", id } };
-            List<DTO_BusinessParameter> BP = BaseDAL.Query<DTO_BusinessParameter>(sql, parameters);
-            return BP;
+            return BaseDAL.Query<DTO_BusinessParameter>(sql, parameters);
         }
 
 
@@ -427,12 +421,7 @@ namespace Foundations.CommonPlatform.DataLayer
                             AND BP.Guid = @Guid ";
 
             Dictionary<string, object> parameters = new Dictionary<string, object> { { "Guid", guid } };
-            int Count = BaseDAL.Query<int>(sql, parameters).FirstOrDefault();
-            if (Count > 0)
-            {
-                return true;
-            }
-            return false;
+            return BaseDAL.Query<int>(sql, parameters).FirstOrDefault() > 0;
         }
 
         public int DeleteBusinessParameter(Guid guid)
@@ -485,7 +474,7 @@ FROM
     WHERE ValidUntil IS NOT NULL AND Available = 'Y'
 ) t;";
 
-            List<DTO_BusinessParameterEmailInfos> emailDetails = BaseDAL.Query<DTO_BusinessParameterEmailInfos>(sql, (Dictionary<string, object>)null);
+            List<DTO_BusinessParameterEmailInfos> emailDetails = BaseDAL.Query<DTO_BusinessParameterEmailInfos>(sql, null);
 
             List<DTO_BusinessParameterEmailInfos> list = new List<DTO_BusinessParameterEmailInfos>();
             // A null or empty query result gives an empty list, never null.
@@ -534,9 +523,7 @@ FROM
                                                                                     { "dataType", dataType } ,
                                                                                     { "isSecured", isSecured }
                                                                                     };
-           List<DTO_BusinessParameter> BPList = BaseDAL.Query<DTO_BusinessParameter>(sql, parameters);
-
-            return BPList;
+            return BaseDAL.Query<DTO_BusinessParameter>(sql, parameters);
         }
 
         public static DTO_BusinessParameter GetBusinessParameterById(float id)
@@ -565,9 +552,7 @@ FROM
 
             Dictionary<string, object> parameters = new Dictionary<string, object> { { "Id", id } };
             // Returns null when no available parameter has this Id.
-            DTO_BusinessParameter businessParameter = BaseDAL.Query<DTO_BusinessParameter>(sql, parameters).FirstOrDefault();
-
-            return businessParameter;
+            return BaseDAL.Query<DTO_BusinessParameter>(sql, parameters).FirstOrDefault();
         }
         public static string ConvertBPValue(DTO_BusinessParameter bpData)
         {

@@ -121,13 +121,10 @@ namespace Foundations.CommonPlatform.DataLayer
                                     and mdsc.DeletedOn is null                                    
                                     order by mdsc.DisplayOrder,mdsc.Id";
 
-			// Each row is given a new instance below, so every entry in the list is a separate
-			// object.
-			DTO_MetadataDrillThruColumn metaDataDrillThruColumn = new DTO_MetadataDrillThruColumn();
 			var drillThruColumnRows = Helper.GetDataSetRows(BaseDAL.Query(gridSql));
 			foreach (DataRow drillthruColumnRow in drillThruColumnRows)
 			{
-				metaDataDrillThruColumn = new DTO_MetadataDrillThruColumn();
+				DTO_MetadataDrillThruColumn metaDataDrillThruColumn = new DTO_MetadataDrillThruColumn();
 				metaDataDrillThruColumn.EmptyColor = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "EmptyColor")).Trim();
 				metaDataDrillThruColumn.JavascriptTarget = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "JavascriptTarget")).Trim();
 				metaDataDrillThruColumn.DisplayFormat = Helper.ConvertToString(Helper.GetDataRowFieldValue(drillthruColumnRow, "DisplayFormat")).Trim();
@@ -194,10 +191,9 @@ namespace Foundations.CommonPlatform.DataLayer
                 {"metadataId", metadataId}
             };
 
-			List<DTO_MetaDataBin> storedBinList = new List<DTO_MetaDataBin>();
 			List<DTO_MetaDataBin> finalBinList = new List<DTO_MetaDataBin>();
 
-			storedBinList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBins, sqlParams);
+			List<DTO_MetaDataBin> storedBinList = BaseDAL.Query<DTO_MetaDataBin>(sqlMetaDataBins, sqlParams);
 			foreach (DTO_MetaDataBin metaDataBin in storedBinList)
 			{
 				DTO_MetaDataBin bin = new DTO_MetaDataBin();
@@ -222,13 +218,9 @@ namespace Foundations.CommonPlatform.DataLayer
 				}
 				else
 				{
-					DTO_MetaDataBin rankedBin = new DTO_MetaDataBin();
+					DTO_MetaDataBin rankedBin;
 					specialBinid = bin.Id;
 					rankByFieldName = metaDataBin.FieldName;
-                    if(bin.Id < 0)
-					{
-						rankedBin = null;
-					}
 
                     // A Top 10 entry is added only when specialBinid is -1. Its name is built from
                     // rankByFieldName.
@@ -297,7 +289,7 @@ namespace Foundations.CommonPlatform.DataLayer
 			DTO_MetaData metaData = MetaDataDAL.GetMetaData(metadataId);
 			if (metaData != null)
 			{
-				var matchingInternalBins = _internaldefaultmatchbinlist.Cast<DTO_MetaDataBin>().Where(abin => abin.DataType == metaData.DataType).ToList();
+				var matchingInternalBins = _internaldefaultmatchbinlist.Where(abin => abin.DataType == metaData.DataType).ToList();
 			    finalBinList.AddRange(matchingInternalBins);
 
                 // A date field with no default bin gets bin 40905 marked as default, but only when
