@@ -53,17 +53,14 @@ namespace Foundations.CommonPlatform.DataLayer
                                             ) ON [PRIMARY] ";
             SchemaInitHelper.check_create_table("BusinessParameters", sql);
 
-            //save  column 2.1
             sql = @"ALTER TABLE [dbo].[BusinessParameters]
                                       ADD IsSecured bit  NOT NULL default 0;";
             SchemaInitHelper.check_add_column("BusinessParameters", "IsSecured", sql);
 
-            //save column 2.2
             sql = @"ALTER TABLE [dbo].[BusinessParameters]
                                       ADD ScopeName  nvarchar(24)  NOT NULL default 'Company Wide';";
             SchemaInitHelper.check_add_column("BusinessParameters", "ScopeName", sql);
 
-            // Save schema 1.1 (BPSource)
             sql = @"SET ANSI_NULLS ON
                                 SET QUOTED_IDENTIFIER ON
                                 CREATE TABLE [dbo].[dim_BPSource](
@@ -88,7 +85,6 @@ namespace Foundations.CommonPlatform.DataLayer
             // joins SourceId to this Id.
             SchemaInitHelper.check_create_table("dim_BPSource", sql);
 
-            //Save schema 1.2.0  (Dim_Department)
             sql = @" CREATE TABLE [dbo].[dim_department](
 	                                [_key] [int] IDENTITY(-1,1) NOT NULL,
 	                                [FriendlyName] [nvarchar](128) NULL,
@@ -107,12 +103,10 @@ namespace Foundations.CommonPlatform.DataLayer
             // the same range as their ETLOutputKey values.
             SchemaInitHelper.check_create_table("dim_department", sql);
 
-            // Save metadata 2.0  (BP)
             DTO_MetaDataPaletteConfiguration config = MetaDataDAL.load_MetaDataPaletteConfiguration(1, "Business Parameters", "Business Parameter", "Reference values, budgets, target an such", "HLBusinessParameter", true, "N", "BPCOmputed", 900, 1, "N", "N", "N", 0,
                 0, null, "Y", "Y");
             MetaDataDAL.create_metadataEntry(config);
 
-            // Save metadata 2.0 (Single Value Report)
             config = MetaDataDAL.load_MetaDataPaletteConfiguration(2, "Business Parameters", "Summary Report Value", "Use the first measure of another summary report", "HLSingleValueReport", true, "N", "SVRComputed", 900, 1, "N", "N", "N", 0,
                 0, null, "Y", "Y");
             MetaDataDAL.create_metadataEntry(config);
@@ -124,7 +118,6 @@ namespace Foundations.CommonPlatform.DataLayer
                              [FieldKey], [ColumnName], [TableName], [AliasName], [SqlFilter], [FactTableName], [FactTableJoinKey], [DrillThruDefault], [FactGroupName], [DrillThruType], [DimensionTableJoinKey], [Get_filterfromFact], [Fact_Filter])
                       SELECT 1, N'Business Parameter', N'BPComputed', N'BP', NULL,  N'BPComputed', NULL, N'N', N'IGNORE', NULL, NULL, NULL, NULL UNION ALL
                       SELECT 2, N'HLSingleValueReport', N'SingleValueReport', N'SVU', NULL, N'BPComputed', NULL, N'N', N'IGNORE', NULL, NULL, NULL, NULL";
-            // Save schema object 2.1
             SchemaInitHelper.check_insert_row_exist("MetaDataField", "FieldKey", "1", sql);
 
             sql = @"INSERT INTO[dbo].[MetaDataTable]( [TableName], [PrimaryKeyName], [AliasName], [TableType])
